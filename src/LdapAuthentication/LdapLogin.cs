@@ -1,0 +1,224 @@
+using Novell.Directory.Ldap;
+using Novell.Directory.Ldap.Sasl;
+using Repositories;
+using Configuration;
+using LdapHelpers;
+using System;
+using System.Linq;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+
+namespace LdapAuthentication
+{
+    /// <summary>
+    /// Signs in to the directory and publishes the open connection and the login model on App,
+    /// where the later searches read them.
+    /// </summary>
+    class LdapLogin
+    {
+        public LdapLogin()
+        {
+
+        }
+        /// <summary>
+        /// The digest flags are tested before the simple ones, so if both kinds are set the digest
+        /// branch wins. Exceptions from Connect, Bind or the page size read are not caught here and
+        /// reach the caller.
+        /// </summary>
+        public static void Login(adsignify.ViewModels.LoginViewModel model)
+        {
+            var user = LdapValueConverter.NormalizeUserName(model.Username);
+            string gettedSchema = string.Empty;
+
+            var connection = new LdapConnection();
+            connection.ConnectionTimeout = ConfigurationValues.ConnectionTimeout;
+            var port = ConfigurationValues.FirstCode;
+
+            // Plain and encrypted digest share one port, because encryption is started with
+            // StartTls on an already open connection.
+            if (model.DigestMD5_IsPlain || model.DigestMD5_IsSSL)
+            {
+                port = ConfigurationValues.SecondCode;
+
+                //https://ldapwiki.com/wiki/DIGEST-MD5%20Code%20Samples
+                //https://ldapwiki.com/wiki/SSL
+                connection.Connect(model.Host, port);
+
+                // The root DSE is read before binding because its naming context is needed as the
+                // realm of the digest request.
+                var dse = connection.GetRootDseInfo();
+                gettedSchema = dse.DefaultNamingContext;
+                model.BaseDomain = LdapValueConverter.CleanMultiValue(gettedSchema);
+
+                SaslDigestMd5Request digestMD5Request = new SaslDigestMd5Request(user, model.Password, model.BaseDomain, model.Host);
+
+                if (model.DigestMD5_IsSSL)
+                {
+                    // The certificate is accepted only when there are no policy errors. The
+                    // handler must be attached before StartTls so that it sees the handshake.
+                    connection.UserDefinedServerCertValidationDelegate += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
+                    connection.StartTls();
+                }
+
+                // Binding after StartTls means the credentials travel over the encrypted channel
+                // whenever encryption was chosen.
+                connection.Bind(digestMD5Request);
+            }
+            else if (model.Simple_IsSSL || model.Simple_IsPlain)
+            {
+                if (model.Simple_IsSSL)
+                {
+                    // SecureSocketLayer must be set before Connect, because this mode negotiates
+                    // TLS while connecting rather than afterwards.
+                    port = ConfigurationValues.ThirdCode;
+                    connection.UserDefinedServerCertValidationDelegate += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
+                    connection.SecureSocketLayer = true;
+                }
+
+                connection.Connect(model.Host, port);
+
+                var dse = connection.GetRootDseInfo();
+                gettedSchema = dse.DefaultNamingContext;
+                model.BaseDomain = LdapValueConverter.CleanMultiValue(gettedSchema);
+
+                // The simple bind name is the user name, a separator string and the base domain
+                // read from the root DSE.
+                user = user + ResourceHost.StringTable.GetString(13388) + model.BaseDomain;
+
+                //https://ldapwiki.com/wiki/Simple%20Authentication
+                connection.Bind(user, model.Password);
+            }
+
+            // These must be stored before LoadMaxPageSize, which reads App.Connection and
+            // App.LoginViewModel.
+            meltaza.App.Connection = connection;
+            model.BaseSchema = gettedSchema;
+
+            meltaza.App.LoginViewModel = model;
+
+            //check and get settings
+            LoadMaxPageSize();
+        }
+
+        /// <summary>
+        /// Only the first entry that can be read sets BaseSchema. Entries whose read fails are
+        /// skipped.
+        /// </summary>
+        public static void LoadBaseSchema()
+        {
+            var prefix = ResourceHost.StringTable.GetString(13394);
+            var searchConnection = meltaza.App.Connection;
+            var searchFilter = "";
+            var searchBase = 0;
+            var searchScope = prefix;
+
+            bool typesOnly = false;
+            var searchConstraints = new LdapSearchConstraints { ReferralFollowing = false };
+
+            var searchResults = searchConnection.Search(searchFilter, searchBase, searchScope, null, typesOnly, searchConstraints);
+
+            while (searchResults.HasMore())
+            {
+
+                LdapEntry nextEntry = null;
+                try
+                {
+                    nextEntry = searchResults.Next();
+                }
+                catch (LdapException e)
+                {
+                    System.Console.WriteLine(ResourceHost.StringTable.GetString(12532) + e.LdapErrorMessage);
+                    //Exception is thrown, go for next entry
+                    continue;
+                }
+
+                var attributeSet = nextEntry.GetAttributeSet();
+
+                System.Collections.IEnumerator ienum = attributeSet.GetEnumerator();
+
+                var attribute_1 = LdapAttributeReader.GetAttributeString(attributeSet, ResourceHost.StringTable.GetString(13428));
+                meltaza.App.LoginViewModel.BaseSchema = attribute_1;
+
+                break;
+            }
+        }
+
+        /// <summary>
+        /// Sets App.MaxPageSize from the first readable entry. If the attribute, the matching value
+        /// or the number is missing, MaxPageSize is left unchanged.
+        /// </summary>
+        public static void LoadMaxPageSize()
+        {
+            var prefix = ResourceHost.StringTable.GetString(13394);
+            var prefx_2 = ResourceHost.StringTable.GetString(13460);
+            prefx_2 = string.Format(prefx_2, meltaza.App.LoginViewModel.BaseSchema);
+
+            var searchConnection = meltaza.App.Connection;
+            var searchFilter = prefx_2;
+            var searchBase = 0;
+            var searchScope = prefix;
+
+            bool typesOnly = false;
+            var searchConstraints = new LdapSearchConstraints { ReferralFollowing = false };
+
+            var searchResults = searchConnection.Search(searchFilter, searchBase, searchScope, null, typesOnly, searchConstraints);
+
+            // Every path through the body ends in break, so at most one entry is examined.
+            while (searchResults.HasMore())
+            {
+
+                LdapEntry nextEntry = null;
+                try
+                {
+                    nextEntry = searchResults.Next();
+                }
+                catch (LdapException e)
+                {
+                    System.Console.WriteLine(ResourceHost.StringTable.GetString(12532) + e.LdapErrorMessage);
+                    //Exception is thrown, go for next entry
+                    continue;
+                }
+
+                var attributeSet = nextEntry.GetAttributeSet();
+
+                System.Collections.IEnumerator ienum = attributeSet.GetEnumerator();
+
+                string[] userConfigs = LdapAttributeReader.GetAttributeStringArray(attributeSet, ResourceHost.StringTable.GetString(13682));
+
+                if (userConfigs == null)
+                {
+                    break;
+                }
+
+                var values = userConfigs?.ToList();
+
+                if (values?.Count <= 0)
+                {
+                    break;
+                }
+
+                // Takes the first value containing the marker string. Later matches are ignored.
+                var maxFilter = values.Where(x => x.Contains(ResourceHost.StringTable.GetString(13744)))?.FirstOrDefault();
+
+                if (maxFilter == null)
+                {
+                    break;
+                }
+
+                // Stripping the marker text should leave only the number.
+                var hmax = maxFilter?.Replace(ResourceHost.StringTable.GetString(13716), "");
+
+                if (string.IsNullOrEmpty(hmax))
+                {
+                    break;
+                }
+
+                // int.Parse throws on text that is not a whole number, and the exception
+                // propagates out of Login after the connection has already been stored.
+                meltaza.App.MaxPageSize = int.Parse(hmax);
+
+                break;
+            }
+        }
+    }
+}
