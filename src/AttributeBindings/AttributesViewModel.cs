@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-using AppHelpers;
 using System.ComponentModel;
 using meltaza.Models;
 

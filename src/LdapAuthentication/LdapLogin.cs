@@ -27,11 +27,11 @@ namespace LdapAuthentication
         /// </summary>
         public static void Login(adsignify.ViewModels.LoginViewModel model)
         {
-            var user = LdapValueConverter.NormalizeUserName(model.Username);
+            var user = LdapValueConverter.ExtractUserName(model.Username);
             string gettedSchema = string.Empty;
 
             var connection = new LdapConnection();
-            connection.ConnectionTimeout = ConfigurationValues.ConnectionTimeout;
+            connection.ConnectionTimeout = ConfigurationValues.Timeout;
             var port = ConfigurationValues.FirstCode;
 
             // Plain and encrypted digest share one port, because encryption is started with

@@ -215,7 +215,7 @@ namespace LdapHelpers
             {
                 // The configured never-expires value is checked before the zero/empty test, so it
                 // always yields the text message rather than a date.
-                if (Configuration.ConfigurationValues.GetAccountNeverExpiresValue() == value)
+                if (Configuration.ConfigurationValues.GetTextValue10() == value)
                 {
                     formatted = "None - Account never expires";
                     return formatted;

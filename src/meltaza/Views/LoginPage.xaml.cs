@@ -5,10 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Acr.UserDialogs;
-using meltaza.Services;
-using meltaza.Services.LDAPTransport;
 
-using meltaza.Helpers;
 
 
 namespace meltaza.Views

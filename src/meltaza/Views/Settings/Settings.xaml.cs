@@ -14,7 +14,7 @@ namespace meltaza.Views.Settings
             InitializeComponent();
             // The dark background applies only on one platform and only when the app's requested
             // theme is dark.
-            if (Device.RuntimePlatform == ResourceHost.StringTable.cLSKybskRp(1044) && Application.Current.RequestedTheme == OSAppTheme.Dark)
+            if (Device.RuntimePlatform == ResourceHost.StringTable.GetString(1044) && Application.Current.RequestedTheme == OSAppTheme.Dark)
             {
                 BackgroundColor = Color.Black;
             }
