@@ -61,7 +61,7 @@ namespace meltaza.Views.Computers
 
             // OnAppearing runs every time the page is shown, so returning to it reloads the
             // account from the directory. firstInit is cleared only after the first load.
-            var computerDetail = ActiveDirectoryService.FindComputerDetail(Computer.SamAccountName);
+            var computerDetail = ActiveDirectoryService.FindComputerDetail(Computer.DistinguishedName);
             Vm.Detail = computerDetail;
             ImgComputerType.Source = computerDetail.ComputerTypeImage;
             LblComputerName.Text = computerDetail.Name;
@@ -77,7 +77,7 @@ namespace meltaza.Views.Computers
             // This queries the directory again instead of reusing the result from OnAppearing, so
             // after a Modify the page shows fresh values. It also keeps Computer.DistinguishedName
             // in step with the directory.
-            var computerDetail = ActiveDirectoryService.FindComputerDetail(Computer.SamAccountName);
+            var computerDetail = ActiveDirectoryService.FindComputerDetail(Computer.DistinguishedName);
             Computer.DistinguishedName = computerDetail.DistinguishedName;
 
             menuList.setMenuItems(computerDetail);
@@ -98,7 +98,7 @@ namespace meltaza.Views.Computers
 
         async void AddButton_Clicked(object a, EventArgs p)
         {
-            if (App.isPurchased == "" || App.demoVersion == true)
+            if (App.isPurchased != "" || App.demoVersion == true)
             {
                 var actionSheetMenu = await DisplayActionSheet("Mehr Aktionen", "Abbrechen", null, "Ablaufdatum entfernen", "Ablaufdatum in 30 Min setzen", "Ablaufdatum in 60 Min setzen", "Ablaufdatum in 2 Stunden setzen", "Ablaufdatum in 24 Stunden setzen", "Ablaufdatum in 3 Tagen setzen", "Ablaufdatum in 7 Tagen setzen");
                 switch (actionSheetMenu)
@@ -139,13 +139,13 @@ namespace meltaza.Views.Computers
                         await ExtentLaPS(1);
                         break;
                     case "Ablaufdatum in 2 Stunden setzen":
-                        await ExtentLaPS(4);
+                        await ExtentLaPS(2);
                         break;
                     case "Ablaufdatum in 24 Stunden setzen":
-                        await ExtentLaPS(8);
+                        await ExtentLaPS(24);
                         break;
                     case "Ablaufdatum in 3 Tagen setzen":
-                        await ExtentLaPS(24);
+                        await ExtentLaPS(72);
                         break;
                     case "Ablaufdatum in 7 Tagen setzen":
                         await ExtentLaPS(168);
@@ -196,7 +196,7 @@ namespace meltaza.Views.Computers
         async void btnChangePassword_Clicked(object sender, EventArgs e)
         {
 
-            if (App.isPurchased == "" || App.demoVersion == true)
+            if (App.isPurchased != "" || App.demoVersion == true)
             {
                 //Copy Password
                 var actionSheetMenu = await DisplayActionSheet("Passwort Aktionen", "Abbrechen", null, "LAPS Password kopieren", "LAPS PASSWORD per E-Mail versenden", "LAPS PASSWORD per SMS versenden");

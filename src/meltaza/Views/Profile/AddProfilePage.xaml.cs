@@ -58,15 +58,15 @@ namespace meltaza.Views.Profile {
 						profile.Password = PPassword.Text.Trim ();
 					}
 					// All four buttons share one group, so at most one is checked. Directory
-					// starts checked, which gives "Directory" as the default.
+					// starts checked, which gives "SIMPLE-PLAIN" as the default.
 					if (AD.IsChecked) {
-						profile.BindDigest = "AD";
+						profile.BindDigest = "DIGEST-MD5-PLAIN";
 					} else if (OpenLDAP.IsChecked) {
-						profile.BindDigest = "OpenLDAP";
+						profile.BindDigest = "DIGEST-MD5-SSL";
 					} else if(Directory.IsChecked) {
-						profile.BindDigest = "Directory";
+						profile.BindDigest = "SIMPLE-PLAIN";
 					} else if(Simple.IsChecked) {
-						profile.BindDigest = "Simple";
+						profile.BindDigest = "SIMPLE-SSL";
 					}
 					// The whole list is saved after the append, so the save includes the new
 					// profile.

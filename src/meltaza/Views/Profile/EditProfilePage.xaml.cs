@@ -37,13 +37,13 @@ namespace meltaza.Views.Profile
             CellPassword.Text = pm.Password;
             CellUserName.Text = pm.UserName;
             // An unrecognised BindDigest leaves the XAML default, None, selected.
-            if (pm.BindDigest == "RSA")
+            if (pm.BindDigest == "DIGEST-MD5-PLAIN")
                 RadioButtonRSA.IsChecked = true;
-            else if (pm.BindDigest== "MD5")
+            else if (pm.BindDigest== "DIGEST-MD5-SSL")
                 RadioButtonMD5.IsChecked = true;
-            else if (pm.BindDigest == "None")
+            else if (pm.BindDigest == "SIMPLE-PLAIN")
                 RadioButtonNone.IsChecked = true;
-            else if (pm.BindDigest == "SSL")
+            else if (pm.BindDigest == "SIMPLE-SSL")
                 RadioButtonSSL.IsChecked = true;
         }
 
@@ -89,13 +89,13 @@ namespace meltaza.Views.Profile
             // The four radio buttons share one group, so at most one is checked. If none is,
             // BindDigest keeps the model's default.
             if (RadioButtonRSA.IsChecked == true)
-                pm.BindDigest = "RSA";
+                pm.BindDigest = "DIGEST-MD5-PLAIN";
             else if (RadioButtonMD5.IsChecked == true)
-                pm.BindDigest = "MD5";
+                pm.BindDigest = "DIGEST-MD5-SSL";
             else if (RadioButtonNone.IsChecked == true)
-                pm.BindDigest = "None";
+                pm.BindDigest = "SIMPLE-PLAIN";
             else if (RadioButtonSSL.IsChecked == true)
-                pm.BindDigest = "SSL";
+                pm.BindDigest = "SIMPLE-SSL";
 
             // Any failure while loading, replacing or saving is swallowed silently, leaving the
             // stored list as it was.

@@ -30,9 +30,10 @@ namespace meltaza.Views.Settings
             }
 
             string versionText = "Ver. " + AppInfo.VersionString;
-            // Only the exact strings "yes" and "monthly" change the suffix; any other value,
+            // Only the exact strings "TsComplete" (set by PurchaseManager for the complete product) and
+            // "monthly" change the suffix; any other value,
             // including null or empty, shows "(Non Premium)".
-            if (App.isPurchasedComplete == "yes")
+            if (App.isPurchasedComplete == "TsComplete")
             {
                 versionText += " (Premium)";
             }
