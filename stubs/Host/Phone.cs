@@ -137,6 +137,11 @@ namespace Host
             string first = words.Length > 1 ? words[1] : null;
             string rest = words.Length > 2 ? words[2] : null;
             int Number(string word) => int.Parse(word);
+            if (dialogs.Count > 0 && verb != "show" && verb != "answer")
+            {
+                Console.WriteLine("a dialog is open: answer it first");
+                return;
+            }
             switch (verb)
             {
                 case "show":
@@ -281,7 +286,7 @@ namespace Host
             {
                 if (dialog is AlertArguments alert)
                 {
-                    Line("ALERT " + alert.Title + ": " + alert.Message + " [" + alert.Accept + "]" + (alert.Cancel != null ? " [" + alert.Cancel + "]" : ""));
+                    Line("ALERT " + alert.Title + ": " + alert.Message + (alert.Accept != null ? " [" + alert.Accept + "]" : "") + (alert.Cancel != null ? " [" + alert.Cancel + "]" : ""));
                 }
                 else if (dialog is ActionSheetArguments sheet)
                 {
