@@ -30,9 +30,9 @@ namespace meltaza.Views.Settings
             }
 
             string versionText = "Ver. " + AppInfo.VersionString;
-            // Only the exact strings "TsComplete" (set by PurchaseManager for the complete product) and
-            // "monthly" change the suffix; any other value,
-            // including null or empty, shows "(Non Premium)".
+            // Only the exact strings "TsComplete" (PurchaseManager's value for the complete product)
+            // and "monthly" change the suffix; any other value, including null or empty, shows
+            // "(Non Premium)".
             if (App.isPurchasedComplete == "TsComplete")
             {
                 versionText += " (Premium)";
