@@ -15,7 +15,6 @@ namespace Novell.Directory.Ldap
     public class LdapConnection
     {
         public const int ScopeBase = 0;
-        public const int ScopeOne = 1;
         public const int ScopeSub = 2;
 
         TcpClient client;
@@ -179,7 +178,7 @@ namespace Novell.Directory.Ldap
                         var pair = attribute.Children();
                         set.Add(new LdapAttribute(pair[0].AsString(), pair[1].Children().Select(v => v.Content).ToList()));
                     }
-                    entries.Add(new LdapEntry(parts[0].AsString(), set));
+                    entries.Add(new LdapEntry(set));
                 }
                 else if (op.Tag == 0x65)
                 {
@@ -301,7 +300,7 @@ namespace Novell.Directory.Ldap
             int code = (int)parts[0].AsInteger();
             if (code != LdapException.Success)
             {
-                throw new LdapException(parts[2].AsString(), code, parts[2].AsString(), parts[1].AsString());
+                throw new LdapException(parts[2].AsString(), code, parts[2].AsString());
             }
         }
     }
@@ -356,20 +355,17 @@ namespace Novell.Directory.Ldap
         public const int FilterError = 87;
         public const int ConnectError = 91;
 
-        public LdapException(string message, int resultCode, string serverMessage, string matchedDN = null)
+        public LdapException(string message, int resultCode, string serverMessage)
             : base(message)
         {
             ResultCode = resultCode;
             LdapErrorMessage = serverMessage;
-            MatchedDN = matchedDN;
         }
 
         public int ResultCode { get; }
 
         /// <summary>The server's diagnostic message, where the server sent one.</summary>
         public string LdapErrorMessage { get; }
-
-        public string MatchedDN { get; }
 
         public override string Message => string.IsNullOrEmpty(base.Message) ? "LDAP error " + ResultCode : base.Message + " (LDAP result " + ResultCode + ")";
     }

@@ -10,13 +10,10 @@ namespace Novell.Directory.Ldap
     {
         readonly LdapAttributeSet attributes;
 
-        public LdapEntry(string dn, LdapAttributeSet attributes)
+        public LdapEntry(LdapAttributeSet attributes)
         {
-            Dn = dn;
             this.attributes = attributes;
         }
-
-        public string Dn { get; }
 
         public LdapAttributeSet GetAttributeSet() => attributes;
     }
@@ -55,8 +52,6 @@ namespace Novell.Directory.Ldap
 
     public class LdapModification
     {
-        public const int Add = 0;
-        public const int Delete = 1;
         public const int Replace = 2;
 
         public LdapModification(int op, LdapAttribute attr)
