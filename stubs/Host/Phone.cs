@@ -25,6 +25,11 @@ namespace Host
         /// <summary>How long the queue must stay empty before the screen is drawn.</summary>
         static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(250);
 
+        /// <summary>How long to wait for the app's async handlers that await no dialog.</summary>
+        static readonly TimeSpan Busy = TimeSpan.FromSeconds(20);
+
+        int running;
+
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly List<object> dialogs = new List<object>();
         readonly List<(string Text, string Name, Action Tap)> tappable = new List<(string, string, Action)>();
@@ -95,7 +100,10 @@ namespace Host
             while (true)
             {
                 FollowPages();
-                if (!queue.TryTake(out var action, Quiet))
+                // An async handler still running (a sign-in, say) posts its continuation later; one
+                // that awaits an open dialog waits for the user instead.
+                var wait = Volatile.Read(ref running) > 0 && dialogs.Count == 0 ? Busy : Quiet;
+                if (!queue.TryTake(out var action, wait))
                 {
                     return;
                 }
@@ -403,6 +411,10 @@ namespace Host
             public override void Send(SendOrPostCallback d, object state) => d(state);
 
             public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref phone.running);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref phone.running);
         }
 
         class Platform : IPlatformServices
