@@ -162,8 +162,11 @@ namespace Host
                     else Console.WriteLine("no field " + first);
                     break;
                 case "tap":
-                    var matches = tappable.Where(t => t.Text == first + (rest == null || int.TryParse(rest, out _) ? "" : " " + rest) || t.Name == first).ToList();
-                    int nth = rest != null && int.TryParse(rest, out var n) ? n : 1;
+                    // "tap TEXT-OR-NAME [N]": a last word that is a number picks the Nth match.
+                    bool counted = int.TryParse(rest, out var nth);
+                    string target = counted || rest == null ? first : first + " " + rest;
+                    nth = counted ? nth : 1;
+                    var matches = tappable.Where(t => t.Text == target || t.Name == first).ToList();
                     if (matches.Count >= nth) matches[nth - 1].Tap();
                     else Console.WriteLine("nothing to tap: " + line.Substring(4));
                     break;
