@@ -162,12 +162,12 @@ namespace Host
                     else Console.WriteLine("no field " + first);
                     break;
                 case "tap":
-                    // "tap TEXT-OR-NAME [N]": a last word that is a number picks the Nth match.
+                    // "tap TEXT-OR-NAME [N]": a last word that is a number picks the Nth match, counted from 1.
                     bool counted = int.TryParse(rest, out var nth);
                     string target = counted || rest == null ? first : first + " " + rest;
                     nth = counted ? nth : 1;
                     var matches = tappable.Where(t => t.Text == target || t.Name == first).ToList();
-                    if (matches.Count >= nth) matches[nth - 1].Tap();
+                    if (nth >= 1 && matches.Count >= nth) matches[nth - 1].Tap();
                     else Console.WriteLine("nothing to tap: " + line.Substring(4));
                     break;
                 case "check":

@@ -17,14 +17,17 @@ namespace meltaza.Tests
             var session = new AppSession(data);
             session.Do("tap +");
             Create(session, "Office", "AD");
-            session.Do("back");
+            Create(session, "Lab", "Simple", "cn=bob", "lab.test");
+            Assert.Contains("entry txtHost: lab.test", session.Do("back", "pick profilesPicker 1"));
+            Assert.Contains("picked: Lab", session.Screen);
 
             var restarted = new AppSession(data);
             var screen = restarted.Screen;
-            Assert.Contains("picker profilesPicker: Office; picked: Office", screen);
+            Assert.Contains("picker profilesPicker: Office | Lab; picked: Office", screen);
             Assert.Contains("entry txtUsername: cn=alice", screen);
             Assert.Contains("entry txtHost: localhost", screen);
             Assert.Contains("(x) Plain rbDigestPlain", screen);
+            Assert.Contains("picked: Lab", restarted.Do("pick profilesPicker 1"));
 
             Assert.Contains("picked: Select a profile", restarted.Do("type txtHost 127.0.0.1"));
             Assert.Contains("(ComputersPage)", restarted.Do("pick profilesPicker 0", "tap Login"));

@@ -44,12 +44,15 @@ namespace meltaza.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // Detached during the reload so selecting the first profile does not trigger
-            // Txt_TextChanged and reset the picker.
+            // Detached during the reload and attached again before the first profile is selected:
+            // profilesPicker_SelectedIndexChanged detaches it while it fills the fields, so it is
+            // attached once and filling them does not reset the picker.
             this.txtUsername.TextChanged -= Txt_TextChanged;
             this.txtHost.TextChanged -= Txt_TextChanged;
             vModel.getProfiles();
             profilesPicker.ItemsSource = vModel.TheProfiles;
+            this.txtUsername.TextChanged += Txt_TextChanged;
+            this.txtHost.TextChanged += Txt_TextChanged;
             // Selecting index 0 fires profilesPicker_SelectedIndexChanged, which fills the fields
             // from the first profile.
             if (profilesPicker.ItemsSource.Count > 0)
@@ -60,8 +63,6 @@ namespace meltaza.Views
             {
                 UserDialogs.Instance.Toast("There are no profiles yet.");
             }
-            this.txtUsername.TextChanged += Txt_TextChanged;
-            this.txtHost.TextChanged += Txt_TextChanged;
         }
         void SettingsPage_Clicked(object a, EventArgs p)
         {
