@@ -77,10 +77,10 @@ namespace Novell.Directory.Ldap
         public List<BerElement> Children()
         {
             var list = new List<BerElement>();
-            int pos = 0;
-            while (pos < Content.Length)
+            var content = new MemoryStream(Content);
+            while (content.Position < content.Length)
             {
-                list.Add(Parse(Content, ref pos));
+                list.Add(Read(content, "Truncated BER element", LdapException.DecodingError));
             }
             return list;
         }
@@ -97,50 +97,42 @@ namespace Novell.Directory.Ldap
             return value;
         }
 
-        static BerElement Parse(byte[] data, ref int pos)
-        {
-            if (pos + 2 > data.Length)
-            {
-                throw new LdapException("Truncated BER element", LdapException.DecodingError, null);
-            }
-            var element = new BerElement { Tag = data[pos++] };
-            int length = data[pos++];
-            if ((length & 0x80) != 0)
-            {
-                int count = length & 0x7F;
-                length = 0;
-                for (int i = 0; i < count; i++)
-                {
-                    length = (length << 8) | data[pos++];
-                }
-            }
-            if (length < 0 || pos + length > data.Length)
-            {
-                throw new LdapException("Truncated BER element", LdapException.DecodingError, null);
-            }
-            element.Content = new byte[length];
-            Array.Copy(data, pos, element.Content, 0, length);
-            pos += length;
-            return element;
-        }
-
         /// <summary>Reads one whole element from the stream; null when the stream has ended.</summary>
-        public static BerElement Read(Stream stream)
+        public static BerElement Read(Stream stream) => Read(stream, "The server closed the connection", LdapException.ServerDown);
+
+        /// <summary>
+        /// One element from where the stream stands; an element cut short throws the given message
+        /// and result code.
+        /// </summary>
+        static BerElement Read(Stream stream, string truncated, int code)
         {
             int tag = stream.ReadByte();
             if (tag < 0)
             {
                 return null;
             }
-            int length = ReadByte(stream);
+            int ReadByte()
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                {
+                    throw new LdapException(truncated, code, null);
+                }
+                return b;
+            }
+            int length = ReadByte();
             if ((length & 0x80) != 0)
             {
                 int count = length & 0x7F;
                 length = 0;
                 for (int i = 0; i < count; i++)
                 {
-                    length = (length << 8) | ReadByte(stream);
+                    length = (length << 8) | ReadByte();
                 }
+            }
+            if (length < 0)
+            {
+                throw new LdapException(truncated, code, null);
             }
             var content = new byte[length];
             for (int read = 0; read < length;)
@@ -148,21 +140,11 @@ namespace Novell.Directory.Ldap
                 int n = stream.Read(content, read, length - read);
                 if (n <= 0)
                 {
-                    throw new LdapException("The server closed the connection", LdapException.ServerDown, null);
+                    throw new LdapException(truncated, code, null);
                 }
                 read += n;
             }
             return new BerElement { Tag = tag, Content = content };
-        }
-
-        static int ReadByte(Stream stream)
-        {
-            int b = stream.ReadByte();
-            if (b < 0)
-            {
-                throw new LdapException("The server closed the connection", LdapException.ServerDown, null);
-            }
-            return b;
         }
     }
 }

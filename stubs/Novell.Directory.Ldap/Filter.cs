@@ -100,14 +100,10 @@ namespace Novell.Directory.Ldap
             {
                 throw Error("comparison expected");
             }
+            pos++;
             if (op != '=')
             {
-                pos++;
                 Expect('=');
-            }
-            else
-            {
-                pos++;
             }
             int valueStart = pos;
             while (pos < text.Length && text[pos] != ')')

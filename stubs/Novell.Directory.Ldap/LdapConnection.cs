@@ -137,20 +137,25 @@ namespace Novell.Directory.Ldap
         /// <summary>SASL DIGEST-MD5 bind (RFC 2831).</summary>
         public void Bind(SaslDigestMd5Request request)
         {
-            var first = Request(0x60, w => w.Integer(3).String("").Sequence(0xA3, s => s.String("DIGEST-MD5")), 0x61);
+            // One bind request of the exchange; credentials are left out where null.
+            BerElement Step(string credentials) => Request(0x60, w => w.Integer(3).String("").Sequence(0xA3, s =>
+            {
+                s.String("DIGEST-MD5");
+                if (credentials != null) s.String(credentials);
+            }), 0x61);
+
+            var first = Step(null);
             if (ResultCode(first) != LdapException.SaslBindInProgress)
             {
                 CheckResult(first);
                 throw new LdapException("The server asked no DIGEST-MD5 challenge", LdapException.AuthMethodNotSupported, null);
             }
             var digest = new DigestMd5(request, "ldap/" + host);
-            var answer = digest.Respond(ServerCredentials(first));
-            var second = Request(0x60, w => w.Integer(3).String("").Sequence(0xA3, s => s.String("DIGEST-MD5").String(answer)), 0x61);
+            var second = Step(digest.Respond(ServerCredentials(first)));
             if (ResultCode(second) == LdapException.SaslBindInProgress)
             {
                 digest.CheckRspAuth(ServerCredentials(second));
-                second = Request(0x60, w => w.Integer(3).String("").Sequence(0xA3, s => s.String("DIGEST-MD5")), 0x61);
-                CheckResult(second);
+                CheckResult(Step(null));
                 return;
             }
             CheckResult(second);
@@ -296,11 +301,11 @@ namespace Novell.Directory.Ldap
 
         static void CheckResult(BerElement response)
         {
-            var parts = response.Children();
-            int code = (int)parts[0].AsInteger();
+            int code = ResultCode(response);
             if (code != LdapException.Success)
             {
-                throw new LdapException(parts[2].AsString(), code, parts[2].AsString());
+                var message = response.Children()[2].AsString();
+                throw new LdapException(message, code, message);
             }
         }
     }
