@@ -22,8 +22,8 @@ namespace LdapAuthentication
         }
         /// <summary>
         /// The digest flags are tested before the simple ones, so if both kinds are set the digest
-        /// branch wins. Exceptions from Connect, Bind or the page size read are not caught here and
-        /// reach the caller.
+        /// branch wins. Exceptions from Connect, Bind or the page size read reach the caller; a
+        /// refused bind disconnects first.
         /// </summary>
         public static void Login(adsignify.ViewModels.LoginViewModel model)
         {
@@ -62,7 +62,16 @@ namespace LdapAuthentication
 
                 // Binding after StartTls means the credentials travel over the encrypted channel
                 // whenever encryption was chosen.
-                connection.Bind(digestMD5Request);
+                try
+                {
+                    connection.Bind(digestMD5Request);
+                }
+                catch (Exception)
+                {
+                    // A refused bind leaves nothing to use the connection for.
+                    connection.Disconnect();
+                    throw;
+                }
             }
             else if (model.Simple_IsSSL || model.Simple_IsPlain)
             {
@@ -86,7 +95,16 @@ namespace LdapAuthentication
                 user = user + ResourceHost.StringTable.GetString(13388) + model.BaseDomain;
 
                 //https://ldapwiki.com/wiki/Simple%20Authentication
-                connection.Bind(user, model.Password);
+                try
+                {
+                    connection.Bind(user, model.Password);
+                }
+                catch (Exception)
+                {
+                    // A refused bind leaves nothing to use the connection for.
+                    connection.Disconnect();
+                    throw;
+                }
             }
 
             // These must be stored before LoadMaxPageSize, which reads App.Connection and

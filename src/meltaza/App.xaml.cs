@@ -118,6 +118,10 @@ namespace meltaza
             }
             catch (Exception ex)
             {
+                // Without a connection the computer pages can't search, so the login page is shown
+                // with the reason, as a failed sign-in there shows it.
+                Logout();
+                await Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 

@@ -65,6 +65,7 @@ namespace meltaza.Tests
             var expected = DateTime.UtcNow.AddHours(hours).ToFileTimeUtc();
             Assert.InRange(stored, expected - TimeSpan.FromMinutes(1).Ticks, expected);
             Assert.Contains("label LblLapPWExpired: " + DateTime.FromFileTime(stored), screen);
+            Assert.Contains(" | LAPS-Expires: " + DateTime.FromFileTime(stored) + " | ", session.Do("tap Aktionen", "answer LAPS PASSWORD per E-Mail versenden"));
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using meltaza.Models;
+using meltaza.ViewModels;
 using Xunit;
 
 namespace meltaza.Tests
@@ -88,6 +91,25 @@ namespace meltaza.Tests
             }
             Assert.Equal(10, Rows(session.Screen).Length);
             Assert.Contains("ALERT : Only 10 profiles at the moment", session.Do("tap Create profile"));
+        }
+
+        [Fact]
+        public void SetAsDefaultMovesTheTappedProfileWhenTwoShareAName()
+        {
+            var data = AppSession.NewDataFolder();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            var saved = new AddProfileViewModel();
+            foreach (var host in new[] { "localhost", "lab.test", "127.0.0.1" })
+            {
+                saved.TheProfiles.Add(new ProfileModel { Name = host == "lab.test" ? "Lab" : "Office", UserName = AppSession.User, Host = host });
+            }
+            saved.saveProfiles();
+
+            new AppSession(data).Do("tap +", "tap ... 3", "answer Set as default");
+
+            var stored = new AddProfileViewModel();
+            stored.getProfiles();
+            Assert.Equal(new[] { "127.0.0.1", "lab.test", "localhost" }, stored.TheProfiles.Select(p => p.Host));
         }
 
         static string[] Rows(string screen) =>

@@ -7,15 +7,11 @@ using Xamarin.Essentials;
 
 namespace meltaza.ViewModels
 {
-    public class AddProfileViewModel
+    public class AddProfileViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
 
         ObservableCollection<ProfileModel> _profiles;
-        /// <summary>
-        /// The change notification names "Profiles", not this property's name, and this class does
-        /// not implement INotifyPropertyChanged.
-        /// </summary>
         public ObservableCollection<ProfileModel> TheProfiles
         {
             get
@@ -25,7 +21,7 @@ namespace meltaza.ViewModels
             set
             {
                 _profiles = value;
-                PropertyChanged(this, new PropertyChangedEventArgs("Profiles"));
+                PropertyChanged(this, new PropertyChangedEventArgs("TheProfiles"));
             }
         }
 
@@ -35,8 +31,8 @@ namespace meltaza.ViewModels
         }
 
         /// <summary>
-        /// async void: callers cannot await completion, so _profiles may still hold the empty list
-        /// right after the call returns.
+        /// async void: callers cannot await completion, so _profiles may still be empty right after
+        /// the call returns; it is filled in place, so a view already showing it shows the profiles.
         /// </summary>
         async public void getProfiles()
         {
@@ -47,9 +43,11 @@ namespace meltaza.ViewModels
                 if (savedProfiles != null)
                 {
                     var profiles = JsonConvert.DeserializeObject<ObservableCollection<ProfileModel>>(savedProfiles);
-                    // Assigns the field directly, so no change notification fires and the
-                    // collection instance is replaced rather than filled.
-                    _profiles = profiles;
+                    _profiles.Clear();
+                    foreach (var profile in profiles)
+                    {
+                        _profiles.Add(profile);
+                    }
                 }
 
             }

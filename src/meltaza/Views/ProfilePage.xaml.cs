@@ -73,10 +73,10 @@ namespace meltaza.Views
             else if(action == "Set as default")
             {
                 // Swaps the chosen profile with the one at index 0, since the first entry counts
-                // as the default. The match is by Name, so a duplicate name swaps with its first
-                // occurrence.
+                // as the default. The match is the tapped row's own entry, so a duplicate name
+                // swaps the right one.
                 var defaultProfile = profileVM.TheProfiles[0];
-                var currFav = profileVM.TheProfiles.Where(p => p.Name == profile.Name).FirstOrDefault();
+                var currFav = profileVM.TheProfiles.Where(p => p == profile).FirstOrDefault();
                 profileVM.TheProfiles[profileVM.TheProfiles.IndexOf(currFav)] = defaultProfile;
                 profileVM.TheProfiles[0] = profile;
             }

@@ -76,9 +76,10 @@ namespace meltaza.Views.Computers
         {
             // This queries the directory again instead of reusing the result from OnAppearing, so
             // after a Modify the page shows fresh values. It also keeps Computer.DistinguishedName
-            // in step with the directory.
+            // and Vm.Detail, which the password actions read, in step with the directory.
             var computerDetail = ActiveDirectoryService.FindComputerDetail(Computer.DistinguishedName);
             Computer.DistinguishedName = computerDetail.DistinguishedName;
+            Vm.Detail = computerDetail;
 
             menuList.setMenuItems(computerDetail);
             listMenu = menuList.MenuItems;
@@ -204,8 +205,7 @@ namespace meltaza.Views.Computers
                 {
                     case "LAPS Password kopieren":
 
-                        // This copies the password from the snapshot loaded in OnAppearing, which
-                        // may differ from what refreshLayout last read.
+                        // This copies the password from what refreshLayout last read.
                         await Clipboard.SetTextAsync(Vm.Detail.ms_mcs_admpwd);
                         UserDialogs.Instance.Toast("Password in Zwischenablage kopiert!");
                         break;
