@@ -12,15 +12,15 @@ namespace Configuration
 
         public static int RetryCount;
 
-        public static int FirstCode;
+        public static int SimplePort;
 
-        public static int SecondCode;
+        public static int DigestPort;
 
         public static bool IsEnabled;
 
-        public static int Timeout;
+        public static int ConnectionTimeout;
 
-        public static int ThirdCode;
+        public static int SimpleSslPort;
 
         private static readonly string textValue01;
 
@@ -106,19 +106,18 @@ namespace Configuration
             // start-up, and the change is then seen by every caller in the process.
             RetryCount = 11;
             // 389 is the standard LDAP port.
-            FirstCode = 389;
-            // Holds the same 389 as FirstCode, but is a separate field, so changing one leaves the
+            SimplePort = 389;
+            // Holds the same 389 as SimplePort, but is a separate field, so changing one leaves the
             // other as it is.
-            SecondCode = 389;
+            DigestPort = 389;
             IsEnabled = false;
             // The unit is not stated here; 30000 means 30 seconds only if the consumer reads it as
             // milliseconds.
-            Timeout = 30000;
+            ConnectionTimeout = 30000;
             // 636 is the standard port for LDAP over SSL/TLS.
-            ThirdCode = 636;
+            SimpleSslPort = 636;
             // The text values are fetched here by numeric resource id rather than written in code.
-            // Each getter below returns the string loaded for its own field, so the field
-            // numbering and the id order must stay matched.
+            // Each getter below returns the string loaded for its own field.
             textValue01 = ResourceHost.StringTable.GetString(13898);
             textValue02 = ResourceHost.StringTable.GetString(13930);
             textValue03 = ResourceHost.StringTable.GetString(13960);
@@ -163,52 +162,52 @@ namespace Configuration
 
         #region Methods
 
-        public static string GetTextValue01()
+        public static string GetExcludedAttribute1()
         {
             return textValue01;
         }
 
-        public static string GetTextValue02()
+        public static string GetExcludedAttribute2()
         {
             return textValue02;
         }
 
-        public static string GetTextValue03()
+        public static string GetExcludedAttribute3()
         {
             return textValue03;
         }
 
-        public static string GetTextValue04()
+        public static string GetAccountExpiresAttribute()
         {
             return textValue04;
         }
 
-        public static string GetTextValue05()
+        public static string GetGeneralizedTimeAttribute()
         {
             return textValue05;
         }
 
-        public static string GetTextValue06()
+        public static string GetFileTimeAttribute()
         {
             return textValue06;
         }
 
-        public static string GetTextValue07()
+        public static string GetGuidAttribute()
         {
             return textValue07;
         }
 
-        public static string GetTextValue08()
+        public static string GetLapsExpirationTimeAttribute()
         {
             return textValue08;
         }
 
-        public static string GetTextValue09()
+        public static string GetLapsPasswordAttribute()
         {
             return textValue09;
         }
 
-        public static string GetTextValue10()
+        public static string GetAccountNeverExpiresValue()
         {
             return textValue10;
         }
@@ -222,117 +221,117 @@ namespace Configuration
             return fileTimeEpoch;
         }
 
-        public static string GetTextValue11()
+        public static string GetDateTimeFormat()
         {
             return textValue11;
         }
 
-        public static string GetTextValue12()
+        public static string GetGeneralizedTimeFormat()
         {
             return textValue12;
         }
 
-        public static string GetTextValue13()
+        public static string GetNameAttribute()
         {
             return textValue13;
         }
 
-        public static string GetTextValue14()
+        public static string GetDescriptionAttribute()
         {
             return textValue14;
         }
 
-        public static string GetTextValue15()
+        public static string GetOperatingSystemAttribute()
         {
             return textValue15;
         }
 
-        public static string GetTextValue16()
+        public static string GetOperatingSystemVersionAttribute()
         {
             return textValue16;
         }
 
-        public static string GetTextValue17()
+        public static string GetOperatingSystemServicePackAttribute()
         {
             return textValue17;
         }
 
-        public static string GetTextValue18()
+        public static string GetWhenCreatedAttribute()
         {
             return textValue18;
         }
 
-        public static string GetTextValue19()
+        public static string GetWhenChangedAttribute()
         {
             return textValue19;
         }
 
-        public static string GetTextValue20()
+        public static string GetSidAttribute()
         {
             return textValue20;
         }
 
-        public static string GetTextValue21()
+        public static string GetPasswordLastSetAttribute()
         {
             return textValue21;
         }
 
-        public static string GetTextValue22()
+        public static string GetLastLogOffAttribute()
         {
             return textValue22;
         }
 
-        public static string GetTextValue23()
+        public static string GetLastLogOnAttribute()
         {
             return textValue23;
         }
 
-        public static string GetTextValue24()
+        public static string GetNotDcImage()
         {
             return textValue24;
         }
 
-        public static string GetTextValue25()
+        public static string GetDefaultComputerTypeImage()
         {
             return textValue25;
         }
 
-        public static string GetTextValue26()
+        public static string GetWorkstationImage()
         {
             return textValue26;
         }
 
-        public static string GetTextValue27()
+        public static string GetDnsHostNameAttribute()
         {
             return textValue27;
         }
 
-        public static string GetTextValue28()
+        public static string GetDistinguishedNameAttribute()
         {
             return textValue28;
         }
 
-        public static string GetTextValue29()
+        public static string GetSamAccountNameAttribute()
         {
             return textValue29;
         }
 
-        public static string GetTextValue30()
+        public static string GetUserAccountControlAttribute()
         {
             return textValue30;
         }
 
-        public static string GetTextValue31()
+        public static string GetCanonicalNameAttribute()
         {
             return textValue31;
         }
 
-        public static string GetTextValue32()
+        public static string GetEnabledImage()
         {
             return textValue32;
         }
 
-        public static string GetTextValue33()
+        public static string GetDisabledImage()
         {
             return textValue33;
         }

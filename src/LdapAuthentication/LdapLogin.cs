@@ -31,14 +31,14 @@ namespace LdapAuthentication
             string gettedSchema = string.Empty;
 
             var connection = new LdapConnection();
-            connection.ConnectionTimeout = ConfigurationValues.Timeout;
-            var port = ConfigurationValues.FirstCode;
+            connection.ConnectionTimeout = ConfigurationValues.ConnectionTimeout;
+            var port = ConfigurationValues.SimplePort;
 
             // Plain and encrypted digest share one port, because encryption is started with
             // StartTls on an already open connection.
             if (model.DigestMD5_IsPlain || model.DigestMD5_IsSSL)
             {
-                port = ConfigurationValues.SecondCode;
+                port = ConfigurationValues.DigestPort;
 
                 //https://ldapwiki.com/wiki/DIGEST-MD5%20Code%20Samples
                 //https://ldapwiki.com/wiki/SSL
@@ -79,7 +79,7 @@ namespace LdapAuthentication
                 {
                     // SecureSocketLayer must be set before Connect, because this mode negotiates
                     // TLS while connecting rather than afterwards.
-                    port = ConfigurationValues.ThirdCode;
+                    port = ConfigurationValues.SimpleSslPort;
                     connection.UserDefinedServerCertValidationDelegate += (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                     connection.SecureSocketLayer = true;
                 }

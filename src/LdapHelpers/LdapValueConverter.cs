@@ -127,7 +127,7 @@ namespace LdapHelpers
                 if (!string.IsNullOrEmpty(value) && value != "0")
                 {
                     DateTime dateTime = Configuration.ConfigurationValues.GetFileTimeEpoch().AddTicks(long.Parse(value));
-                    formatted = dateTime.ToString(Configuration.ConfigurationValues.GetTextValue11());
+                    formatted = dateTime.ToString(Configuration.ConfigurationValues.GetDateTimeFormat());
                 }
             }
             catch (Exception ex)
@@ -147,7 +147,7 @@ namespace LdapHelpers
                 {
                     // Parsing uses the es-ES culture with the configured exact format, so input
                     // not matching that pattern returns an empty string instead of throwing.
-                    formatted = DateTime.ParseExact(value, Configuration.ConfigurationValues.GetTextValue12(), new CultureInfo("es-ES")).ToString(Configuration.ConfigurationValues.GetTextValue11());
+                    formatted = DateTime.ParseExact(value, Configuration.ConfigurationValues.GetGeneralizedTimeFormat(), new CultureInfo("es-ES")).ToString(Configuration.ConfigurationValues.GetDateTimeFormat());
                 }
             }
             catch (Exception ex)
@@ -215,7 +215,7 @@ namespace LdapHelpers
             {
                 // The configured never-expires value is checked before the zero/empty test, so it
                 // always yields the text message rather than a date.
-                if (Configuration.ConfigurationValues.GetTextValue10() == value)
+                if (Configuration.ConfigurationValues.GetAccountNeverExpiresValue() == value)
                 {
                     formatted = "None - Account never expires";
                     return formatted;
@@ -224,7 +224,7 @@ namespace LdapHelpers
                 if (!string.IsNullOrEmpty(value) && value != "0")
                 {
                     DateTime dateTime = Configuration.ConfigurationValues.GetFileTimeEpoch().AddTicks(long.Parse(value));
-                    formatted = dateTime.ToString(Configuration.ConfigurationValues.GetTextValue11());
+                    formatted = dateTime.ToString(Configuration.ConfigurationValues.GetDateTimeFormat());
                 }
             }
             catch (Exception ex)
@@ -271,9 +271,9 @@ namespace LdapHelpers
             var attributes = new List<meltaza.Models.AttributesModel>();
             // Attributes with these configured keys are left out of the result entirely.
             var ExcludableKeys = new List<string>() {
-                Configuration.ConfigurationValues.GetTextValue01(),
-                Configuration.ConfigurationValues.GetTextValue02(),
-                Configuration.ConfigurationValues.GetTextValue03()
+                Configuration.ConfigurationValues.GetExcludedAttribute1(),
+                Configuration.ConfigurationValues.GetExcludedAttribute2(),
+                Configuration.ConfigurationValues.GetExcludedAttribute3()
             };
             var connection = meltaza.App.Connection;
             // Scope 2 searches the whole subtree below the base; referrals are not followed, so
@@ -302,25 +302,25 @@ namespace LdapHelpers
                 {
                     var name = attribute.Value.Name;
                     var value = attribute.Value.StringValue;
-                    if (name == Configuration.ConfigurationValues.GetTextValue04())
+                    if (name == Configuration.ConfigurationValues.GetAccountExpiresAttribute())
                     {
                         value = FileTimeOrNever(value);
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue05())
+                    else if (name == Configuration.ConfigurationValues.GetGeneralizedTimeAttribute())
                     {
                         value = GeneralizedTimeToString(value);
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue06())
+                    else if (name == Configuration.ConfigurationValues.GetFileTimeAttribute())
                     {
                         value = FileTimeToString(value);
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue20())
+                    else if (name == Configuration.ConfigurationValues.GetSidAttribute())
                     {
                         // Identifiers are read from the raw bytes, since their string form is not
                         // readable text.
                         value = SidToString(attribute.Value.ByteValue);
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue07())
+                    else if (name == Configuration.ConfigurationValues.GetGuidAttribute())
                     {
                         byte[] bytes = attribute.Value.ByteValue;
                         // A Guid needs exactly 16 bytes; any other non-empty length throws and is
@@ -331,15 +331,15 @@ namespace LdapHelpers
                             value = guid.ToString();
                         }
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue21())
+                    else if (name == Configuration.ConfigurationValues.GetPasswordLastSetAttribute())
                     {
                         value = FileTimeToString(value);
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue19())
+                    else if (name == Configuration.ConfigurationValues.GetWhenChangedAttribute())
                     {
                         value = GeneralizedTimeToString(value);
                     }
-                    else if (name == Configuration.ConfigurationValues.GetTextValue18())
+                    else if (name == Configuration.ConfigurationValues.GetWhenCreatedAttribute())
                     {
                         value = GeneralizedTimeToString(value);
                     }

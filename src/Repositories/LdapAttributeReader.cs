@@ -64,9 +64,9 @@ namespace Repositories
             List<meltaza.Models.AttributesModel> attributes = new List<meltaza.Models.AttributesModel>();
  
             List<string> valuesToIgnore = new List<string>();
-            valuesToIgnore.Add(ConfigurationValues.GetTextValue01());
-            valuesToIgnore.Add(ConfigurationValues.GetTextValue02());
-            valuesToIgnore.Add(ConfigurationValues.GetTextValue03());
+            valuesToIgnore.Add(ConfigurationValues.GetExcludedAttribute1());
+            valuesToIgnore.Add(ConfigurationValues.GetExcludedAttribute2());
+            valuesToIgnore.Add(ConfigurationValues.GetExcludedAttribute3());
 
             var searchConnection = meltaza.App.Connection;
             var searchFilter = attribute_1;
@@ -104,25 +104,25 @@ namespace Repositories
                     string attributeName = item.Value.Name;
                     string attributeVal = item.Value.StringValue;
 
-                    if (attributeName == ConfigurationValues.GetTextValue04())
+                    if (attributeName == ConfigurationValues.GetAccountExpiresAttribute())
                     {
                         attributeVal = LdapValueConverter.FileTimeOrNever(attributeVal);
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue05())
+                    else if (attributeName == ConfigurationValues.GetGeneralizedTimeAttribute())
                     {
                         attributeVal = LdapValueConverter.GeneralizedTimeToString(attributeVal);
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue06())
+                    else if (attributeName == ConfigurationValues.GetFileTimeAttribute())
                     {
                         attributeVal = LdapValueConverter.FileTimeToString(attributeVal);
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue20())
+                    else if (attributeName == ConfigurationValues.GetSidAttribute())
                     {
                         // The SID is decoded from the raw bytes, because its string form cannot be
                         // read as text.
                         attributeVal = LdapValueConverter.SidToString(item.Value.ByteValue);
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue07())
+                    else if (attributeName == ConfigurationValues.GetGuidAttribute())
                     {
                         var sb = item.Value.ByteValue;
 
@@ -134,15 +134,15 @@ namespace Repositories
                             attributeVal = gguid.ToString();
                         }
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue21())
+                    else if (attributeName == ConfigurationValues.GetPasswordLastSetAttribute())
                     {
                         attributeVal = LdapValueConverter.FileTimeToString(attributeVal);
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue19())
+                    else if (attributeName == ConfigurationValues.GetWhenChangedAttribute())
                     {
                         attributeVal = LdapValueConverter.GeneralizedTimeToString(attributeVal);
                     }
-                    else if (attributeName == ConfigurationValues.GetTextValue18())
+                    else if (attributeName == ConfigurationValues.GetWhenCreatedAttribute())
                     {
                         attributeVal = LdapValueConverter.GeneralizedTimeToString(attributeVal);
                     }

@@ -111,7 +111,7 @@ namespace meltaza.Views.Computers
                         {
                             try
                             {
-                                var attributeName = ConfigurationValues.GetTextValue08();
+                                var attributeName = ConfigurationValues.GetLapsExpirationTimeAttribute();
                                 // Here the expiry is set to the current moment rather than the
                                 // attribute being deleted. The stored password is then already due
                                 // from this point on.
@@ -166,7 +166,7 @@ namespace meltaza.Views.Computers
                     {
                         try
                         {
-                            var attributeName = ConfigurationValues.GetTextValue08();
+                            var attributeName = ConfigurationValues.GetLapsExpirationTimeAttribute();
                             var attributeDate = DateTime.Now;
                             // The argument is passed to AddHours, so it counts hours: 0.5 moves
                             // the expiry 30 minutes ahead, 168 moves it seven days ahead.
