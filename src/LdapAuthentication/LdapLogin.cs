@@ -28,7 +28,7 @@ namespace LdapAuthentication
         public static void Login(adsignify.ViewModels.LoginViewModel model)
         {
             var user = LdapValueConverter.ExtractUserName(model.Username);
-            string gettedSchema = string.Empty;
+            string namingContext = string.Empty;
 
             var connection = new LdapConnection();
             connection.ConnectionTimeout = ConfigurationValues.ConnectionTimeout;
@@ -47,8 +47,8 @@ namespace LdapAuthentication
                 // The root DSE is read before binding because its naming context is needed as the
                 // realm of the digest request.
                 var dse = connection.GetRootDseInfo();
-                gettedSchema = dse.DefaultNamingContext;
-                model.BaseDomain = LdapValueConverter.CleanMultiValue(gettedSchema);
+                namingContext = dse.DefaultNamingContext;
+                model.BaseDomain = LdapValueConverter.CleanMultiValue(namingContext);
 
                 SaslDigestMd5Request digestMD5Request = new SaslDigestMd5Request(user, model.Password, model.BaseDomain, model.Host);
 
@@ -87,8 +87,8 @@ namespace LdapAuthentication
                 connection.Connect(model.Host, port);
 
                 var dse = connection.GetRootDseInfo();
-                gettedSchema = dse.DefaultNamingContext;
-                model.BaseDomain = LdapValueConverter.CleanMultiValue(gettedSchema);
+                namingContext = dse.DefaultNamingContext;
+                model.BaseDomain = LdapValueConverter.CleanMultiValue(namingContext);
 
                 // The simple bind name is the user name, a separator string and the base domain
                 // read from the root DSE.
@@ -110,7 +110,7 @@ namespace LdapAuthentication
             // These must be stored before LoadMaxPageSize, which reads App.Connection and
             // App.LoginViewModel.
             meltaza.App.Connection = connection;
-            model.BaseSchema = gettedSchema;
+            model.BaseSchema = namingContext;
 
             meltaza.App.LoginViewModel = model;
 
@@ -124,16 +124,15 @@ namespace LdapAuthentication
         /// </summary>
         public static void LoadBaseSchema()
         {
-            var prefix = ResourceHost.StringTable.GetString(13394);
             var searchConnection = meltaza.App.Connection;
-            var searchFilter = "";
-            var searchBase = 0;
-            var searchScope = prefix;
+            var searchBase = "";
+            var searchScope = LdapConnection.ScopeBase;
+            var searchFilter = ResourceHost.StringTable.GetString(13394);
 
             bool typesOnly = false;
             var searchConstraints = new LdapSearchConstraints { ReferralFollowing = false };
 
-            var searchResults = searchConnection.Search(searchFilter, searchBase, searchScope, null, typesOnly, searchConstraints);
+            var searchResults = searchConnection.Search(searchBase, searchScope, searchFilter, null, typesOnly, searchConstraints);
 
             while (searchResults.HasMore())
             {
@@ -152,10 +151,7 @@ namespace LdapAuthentication
 
                 var attributeSet = nextEntry.GetAttributeSet();
 
-                System.Collections.IEnumerator ienum = attributeSet.GetEnumerator();
-
-                var attribute_1 = LdapAttributeReader.GetAttributeString(attributeSet, ResourceHost.StringTable.GetString(13428));
-                meltaza.App.LoginViewModel.BaseSchema = attribute_1;
+                meltaza.App.LoginViewModel.BaseSchema = LdapAttributeReader.GetAttributeString(attributeSet, ResourceHost.StringTable.GetString(13428));
 
                 break;
             }
@@ -167,19 +163,15 @@ namespace LdapAuthentication
         /// </summary>
         public static void LoadMaxPageSize()
         {
-            var prefix = ResourceHost.StringTable.GetString(13394);
-            var prefx_2 = ResourceHost.StringTable.GetString(13460);
-            prefx_2 = string.Format(prefx_2, meltaza.App.LoginViewModel.BaseSchema);
-
             var searchConnection = meltaza.App.Connection;
-            var searchFilter = prefx_2;
-            var searchBase = 0;
-            var searchScope = prefix;
+            var searchBase = string.Format(ResourceHost.StringTable.GetString(13460), meltaza.App.LoginViewModel.BaseSchema);
+            var searchScope = LdapConnection.ScopeBase;
+            var searchFilter = ResourceHost.StringTable.GetString(13394);
 
             bool typesOnly = false;
             var searchConstraints = new LdapSearchConstraints { ReferralFollowing = false };
 
-            var searchResults = searchConnection.Search(searchFilter, searchBase, searchScope, null, typesOnly, searchConstraints);
+            var searchResults = searchConnection.Search(searchBase, searchScope, searchFilter, null, typesOnly, searchConstraints);
 
             // Every path through the body ends in break, so at most one entry is examined.
             while (searchResults.HasMore())
@@ -199,8 +191,6 @@ namespace LdapAuthentication
 
                 var attributeSet = nextEntry.GetAttributeSet();
 
-                System.Collections.IEnumerator ienum = attributeSet.GetEnumerator();
-
                 string[] userConfigs = LdapAttributeReader.GetAttributeStringArray(attributeSet, ResourceHost.StringTable.GetString(13682));
 
                 if (userConfigs == null)
@@ -216,24 +206,24 @@ namespace LdapAuthentication
                 }
 
                 // Takes the first value containing the marker string. Later matches are ignored.
-                var maxFilter = values.Where(x => x.Contains(ResourceHost.StringTable.GetString(13744)))?.FirstOrDefault();
+                var maxPageSizeLimit = values.Where(x => x.Contains(ResourceHost.StringTable.GetString(13744)))?.FirstOrDefault();
 
-                if (maxFilter == null)
+                if (maxPageSizeLimit == null)
                 {
                     break;
                 }
 
                 // Stripping the marker text should leave only the number.
-                var hmax = maxFilter?.Replace(ResourceHost.StringTable.GetString(13716), "");
+                var maxPageSize = maxPageSizeLimit?.Replace(ResourceHost.StringTable.GetString(13716), "");
 
-                if (string.IsNullOrEmpty(hmax))
+                if (string.IsNullOrEmpty(maxPageSize))
                 {
                     break;
                 }
 
                 // int.Parse throws on text that is not a whole number, and the exception
                 // propagates out of Login after the connection has already been stored.
-                meltaza.App.MaxPageSize = int.Parse(hmax);
+                meltaza.App.MaxPageSize = int.Parse(maxPageSize);
 
                 break;
             }

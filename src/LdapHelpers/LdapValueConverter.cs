@@ -100,7 +100,7 @@ namespace LdapHelpers
         /// for "10" the result is false and for "01" true. Strings shorter than two characters give
         /// false.
         /// </summary>
-        public static bool HasTrailingNonZero(string bits)
+        public static bool IsAccountEnabled(string bits)
         {
             bool result = false;
             try
@@ -276,9 +276,9 @@ namespace LdapHelpers
                 Configuration.ConfigurationValues.GetExcludedAttribute3()
             };
             var connection = meltaza.App.Connection;
-            // Scope 2 searches the whole subtree below the base; referrals are not followed, so
+            // The whole subtree below the base is searched; referrals are not followed, so
             // entries held by other servers are not returned.
-            var searchBase = meltaza.App.LoginViewModel.BaseSchema; var scope = 2;
+            var searchBase = meltaza.App.LoginViewModel.BaseSchema; var scope = LdapConnection.ScopeSub;
 
             var results = connection.Search(searchBase, scope, getAttributes, null, false, new LdapSearchConstraints() { ReferralFollowing = false });
             while (results.HasMore())
@@ -296,7 +296,6 @@ namespace LdapHelpers
 
                 // Get the attributes of the entry
                 var attributeSet = nextEntry.GetAttributeSet();
-                var enumerator = attributeSet.GetEnumerator();
                 var AttributesToBeConverted = attributeSet.Where(a => !ExcludableKeys.Contains(a.Key)).ToList();
                 foreach (var attribute in AttributesToBeConverted)
                 {
@@ -343,8 +342,8 @@ namespace LdapHelpers
                     {
                         value = GeneralizedTimeToString(value);
                     }
-                    var BaseObj = new meltaza.Models.AttributesModel { Key = name, Value = value };
-                    attributes.Add(BaseObj);
+                    var attributeModel = new meltaza.Models.AttributesModel { Key = name, Value = value };
+                    attributes.Add(attributeModel);
                 }
             }
 

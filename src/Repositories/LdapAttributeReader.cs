@@ -54,13 +54,10 @@ namespace Repositories
         /// <summary>
         /// LDAP attributes of computer
         /// </summary>
-        /// <param name="attribute_1"></param>
+        /// <param name="samAccountName"></param>
         /// <returns></returns>
-        public static List<meltaza.Models.AttributesModel> QueryAttributes(string attribute_1)
+        public static List<meltaza.Models.AttributesModel> QueryAttributes(string samAccountName)
         {
-            // The value is escaped before it goes into the filter, so characters such as '*' or
-            // ')' typed by the user match literally instead of changing the filter.
-            attribute_1 = string.Format(ResourceHost.StringTable.GetString(12550), EscapeFilterValue(attribute_1));
             List<meltaza.Models.AttributesModel> attributes = new List<meltaza.Models.AttributesModel>();
  
             List<string> valuesToIgnore = new List<string>();
@@ -69,10 +66,11 @@ namespace Repositories
             valuesToIgnore.Add(ConfigurationValues.GetExcludedAttribute3());
 
             var searchConnection = meltaza.App.Connection;
-            var searchFilter = attribute_1;
+            // The value is escaped before it goes into the filter, so characters such as '*' or
+            // ')' typed by the user match literally instead of changing the filter.
+            var searchFilter = string.Format(ResourceHost.StringTable.GetString(12550), EscapeFilterValue(samAccountName));
             var searchBase = meltaza.App.LoginViewModel.BaseSchema;
-            // Scope 2 searches the whole subtree below the base.
-            var searchScope = 2;
+            var searchScope = LdapConnection.ScopeSub;
 
             bool typesOnly = false;
             var searchConstraints = new LdapSearchConstraints { ReferralFollowing = false };
@@ -95,7 +93,6 @@ namespace Repositories
 
                 var attributeSet = nextEntry.GetAttributeSet();
 
-                System.Collections.IEnumerator ienum = attributeSet.GetEnumerator();
                 // Excluded attributes are matched by exact key.
                 var properties = attributeSet.Where(a => !valuesToIgnore.Contains(a.Key)).ToList();
 
@@ -124,14 +121,14 @@ namespace Repositories
                     }
                     else if (attributeName == ConfigurationValues.GetGuidAttribute())
                     {
-                        var sb = item.Value.ByteValue;
+                        var guidBytes = item.Value.ByteValue;
 
                         // The Guid constructor needs exactly 16 bytes and throws otherwise. With
                         // no bytes, the raw string value is kept.
-                        if (sb?.Length > 0)
+                        if (guidBytes?.Length > 0)
                         {
-                            var gguid = new System.Guid(sb);
-                            attributeVal = gguid.ToString();
+                            var guid = new System.Guid(guidBytes);
+                            attributeVal = guid.ToString();
                         }
                     }
                     else if (attributeName == ConfigurationValues.GetPasswordLastSetAttribute())
