@@ -267,7 +267,7 @@ namespace LdapHelpers
         {
             // The computer name is escaped before insertion so it cannot change the filter's
             // structure.
-            string getAttributes = string.Format("(&(objectCategory=Computer)(cn={0}))", EscapeFilterValue(computername));
+            string filter = string.Format("(&(objectCategory=Computer)(cn={0}))", EscapeFilterValue(computername));
             var attributes = new List<meltaza.Models.AttributesModel>();
             // Attributes with these configured keys are left out of the result entirely.
             var ExcludableKeys = new List<string>() {
@@ -280,7 +280,7 @@ namespace LdapHelpers
             // entries held by other servers are not returned.
             var searchBase = meltaza.App.LoginViewModel.BaseSchema; var scope = LdapConnection.ScopeSub;
 
-            var results = connection.Search(searchBase, scope, getAttributes, null, false, new LdapSearchConstraints() { ReferralFollowing = false });
+            var results = connection.Search(searchBase, scope, filter, null, false, new LdapSearchConstraints() { ReferralFollowing = false });
             while (results.HasMore())
             {
                 LdapEntry nextEntry = null;
