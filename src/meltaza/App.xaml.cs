@@ -61,7 +61,7 @@ namespace meltaza
             // nothing to sign in again with.
             if (!IsUserLoggedIn() && LoginViewModel != null)
             {
-                Logiin();
+                Login();
             }
         }
 
@@ -101,7 +101,7 @@ namespace meltaza
             Application.Current.MainPage = new NavigationPage(new LoginPage());
         }
 
-        public async static void Logiin()
+        public async static void Login()
         {
             try
             {

@@ -43,7 +43,7 @@ namespace meltaza.Tests
             Assert.Contains("label LblComputerName: SRV01", screen);
             Assert.Contains("label LblDomainType: meltaza.test/Computers/SRV01", screen);
             Assert.Contains("label LblDNSName: srv01.meltaza.test", screen);
-            Assert.Contains("label LblCoimputerDescription: File server", screen);
+            Assert.Contains("label LblComputerDescription: File server", screen);
             Assert.Contains("label LblOSName: Windows Server 2022 Standard", screen);
             Assert.Contains("label LblOSServicePack: Service Pack 1", screen);
             Assert.Contains("image ImgAccountEnabledDisabled: enabled.png", screen);

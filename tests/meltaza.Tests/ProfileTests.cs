@@ -19,8 +19,8 @@ namespace meltaza.Tests
             var data = AppSession.NewDataFolder();
             var session = new AppSession(data);
             session.Do("tap +");
-            Create(session, "Office", "AD");
-            Create(session, "Lab", "Simple", "cn=bob", "lab.test");
+            Create(session, "Office", "rbDigestPlain");
+            Create(session, "Lab", "rbSimpleSSL", "cn=bob", "lab.test");
             Assert.Contains("entry txtHost: lab.test", session.Do("back", "pick profilesPicker 1"));
             Assert.Contains("picked: Lab", session.Screen);
 
@@ -47,7 +47,7 @@ namespace meltaza.Tests
             Assert.Contains("ALERT Error: Please type a username.", session.Do("answer Okay", "type PName Office", "tap Add Profile"));
             Assert.Contains("ALERT Error: Please type a host address.", session.Do("answer Okay", "type PUserName cn=alice", "tap Add Profile"));
             Assert.Contains("(ProfilePage)", session.Do("answer Okay", "type PHost localhost", "tap Add Profile"));
-            Create(session, "Office", "Simple");
+            Create(session, "Office", "rbSimpleSSL");
             Assert.Contains("ALERT Error: The profile name already exists.", session.Screen);
         }
 
@@ -56,8 +56,8 @@ namespace meltaza.Tests
         {
             var session = new AppSession();
             session.Do("tap +");
-            Create(session, "Office", "Directory");
-            Create(session, "Lab", "Simple");
+            Create(session, "Office", "rbSimplePlain");
+            Create(session, "Lab", "rbSimpleSSL");
 
             var edit = session.Do("tap ... 2", "answer Edit");
             Assert.Contains("(x) SSL RadioButtonSSL", edit);
@@ -78,7 +78,7 @@ namespace meltaza.Tests
             session.Do("tap +");
             foreach (var name in new[] { "P1", "P2", "P3" })
             {
-                Create(session, name, "Directory");
+                Create(session, name, "rbSimplePlain");
             }
 
             var reordered = session.Do("tap ... 3", "answer Set as default", "back", "tap +");
@@ -87,7 +87,7 @@ namespace meltaza.Tests
 
             for (int i = 4; i <= 11; i++)
             {
-                Create(session, "P" + i, "Directory");
+                Create(session, "P" + i, "rbSimplePlain");
             }
             Assert.Equal(10, Rows(session.Screen).Length);
             Assert.Contains("ALERT : Only 10 profiles at the moment", session.Do("tap Create profile"));

@@ -44,7 +44,7 @@ namespace adsignify.ViewModels
         public ICommand LoginCommand { get; }
 
         /// <summary>
-        /// Signs in under a loading dialog, as App.Logiin does, then opens the computers page as
+        /// Signs in under a loading dialog, as App.Login does, then opens the computers page as
         /// App.OnStart does for a signed-in user. A failed sign-in shows its message and the login
         /// page stays.
         /// </summary>

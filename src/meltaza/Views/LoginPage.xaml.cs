@@ -15,14 +15,14 @@ namespace meltaza.Views
     {
 
         /// <summary>
-        /// vModel supplies the saved profiles; vmodel is the binding context behind the entries,
-        /// radio buttons and LoginCommand.
+        /// profilesViewModel supplies the saved profiles; vmodel is the binding context behind the
+        /// entries, radio buttons and LoginCommand.
         /// </summary>
-        AddProfileViewModel vModel; 
+        AddProfileViewModel profilesViewModel;
         adsignify.ViewModels.LoginViewModel vmodel;
         public LoginPage()
         {
-            vModel = new AddProfileViewModel();
+            profilesViewModel = new AddProfileViewModel();
 
             InitializeComponent();
 
@@ -49,8 +49,8 @@ namespace meltaza.Views
             // attached once and filling them does not reset the picker.
             this.txtUsername.TextChanged -= Txt_TextChanged;
             this.txtHost.TextChanged -= Txt_TextChanged;
-            vModel.getProfiles();
-            profilesPicker.ItemsSource = vModel.TheProfiles;
+            profilesViewModel.getProfiles();
+            profilesPicker.ItemsSource = profilesViewModel.TheProfiles;
             this.txtUsername.TextChanged += Txt_TextChanged;
             this.txtHost.TextChanged += Txt_TextChanged;
             // Selecting index 0 fires profilesPicker_SelectedIndexChanged, which fills the fields
@@ -90,7 +90,7 @@ namespace meltaza.Views
             else
 
             {
-                profile = vModel.TheProfiles[profilesPicker.SelectedIndex];
+                profile = profilesViewModel.TheProfiles[profilesPicker.SelectedIndex];
             }
 
             vmodel.Host = profile.Host;
@@ -138,7 +138,7 @@ namespace meltaza.Views
         {
             profilesPicker.SelectedIndex = -1;
         }
-        void OhLicense(object a, EventArgs p)
+        void LicenseButton_Clicked(object a, EventArgs p)
         {
             Navigation.PushAsync(new Views.Settings.WebPages("LICENSE"));
         }

@@ -10,6 +10,7 @@ namespace meltaza.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProfilePage : ContentPage
     {
+        const int MaxProfiles = 10;
         public AddProfileViewModel profileVM;
         public ProfilePage()
         {
@@ -30,9 +31,8 @@ namespace meltaza.Views
             base.OnAppearing();
             profileVM.getProfiles();
             profilesLV.ItemsSource = profileVM.TheProfiles;
-            int MAXPROFILES = 10;
             // Trims loaded profiles to ten from the end, so the first (default) entry survives.
-            while (profileVM.TheProfiles.Count > MAXPROFILES)
+            while (profileVM.TheProfiles.Count > MaxProfiles)
             {
                 profileVM.TheProfiles.RemoveAt(profileVM.TheProfiles.Count-1);
             }
@@ -41,7 +41,7 @@ namespace meltaza.Views
         {
             // Equal-to-ten check relies on OnAppearing having already trimmed the list to at most
             // ten.
-            if(profileVM.TheProfiles.Count == 10)
+            if(profileVM.TheProfiles.Count == MaxProfiles)
             {
                 DisplayAlert("", "Only 10 profiles at the moment, want more? Mail us :)", "Okay");
             }

@@ -40,7 +40,7 @@ namespace meltaza.Views.Computers
                     BackgroundColor = Color.Black;
                     // The XAML gives this TableView a white background. On iOS in dark mode it is
                     // switched to black along with the page.
-                    Hell.BackgroundColor = Color.Black;
+                    DetailsTable.BackgroundColor = Color.Black;
                 }
             }
 
@@ -57,7 +57,7 @@ namespace meltaza.Views.Computers
         {
             base.OnAppearing();
             NavigationPage.SetHasNavigationBar(this, false);
-            Tabpage.ShowHideNavigatioPage(true);
+            Tabpage.ShowHideNavigationPage(true);
 
             // OnAppearing runs every time the page is shown, so returning to it reloads the
             // account from the directory. firstInit is cleared only after the first load.
@@ -91,13 +91,13 @@ namespace meltaza.Views.Computers
             LblLapPWExpired.Text = computerDetail.ms_mcs_admpwdexpirationtime;
             LblLapPassword.Text = computerDetail.ms_mcs_admpwd;
             LblDNSName.Text = computerDetail.DNSHostName;
-            LblCoimputerDescription.Text = computerDetail.Description;
+            LblComputerDescription.Text = computerDetail.Description;
             LblOSName.Text = computerDetail.OperatingSystem;
             LblOSVersion.Text = computerDetail.OperatingSystemVersion;
             LblOSServicePack.Text = computerDetail.OperatingSystemServicePack;
         }
 
-        async void AddButton_Clicked(object a, EventArgs p)
+        async void MoreButton_Clicked(object a, EventArgs p)
         {
             if (App.isPurchased != "" || App.demoVersion == true)
             {
@@ -105,9 +105,9 @@ namespace meltaza.Views.Computers
                 switch (actionSheetMenu)
                 {
                     case "Ablaufdatum entfernen":
-                        var continuee = await DisplayAlert("Mehr Aktionen", "Möchten Sie das LAPS-Ablaufdatum wirklich ändern?", "Ja", "Nein");
+                        var confirmed = await DisplayAlert("Mehr Aktionen", "Möchten Sie das LAPS-Ablaufdatum wirklich ändern?", "Ja", "Nein");
 
-                        if (continuee)
+                        if (confirmed)
                         {
                             try
                             {
@@ -118,8 +118,8 @@ namespace meltaza.Views.Computers
                                 var attributeDate = DateTime.Now;
                                 var attributeLDAP = attributeDate.ToFileTimeUtc();
 
-                                var newttribute = new LdapAttribute(attributeName, attributeLDAP.ToString());
-                                var newattributeReplace = new LdapModification(LdapModification.Replace, newttribute);
+                                var newAttribute = new LdapAttribute(attributeName, attributeLDAP.ToString());
+                                var newattributeReplace = new LdapModification(LdapModification.Replace, newAttribute);
                                 // Modify runs synchronously on the UI thread. If it throws,
                                 // refreshLayout is skipped and the labels keep their old values.
                                 App.Connection.Modify(Vm.Detail.DistinguishedName, newattributeReplace);
@@ -134,22 +134,22 @@ namespace meltaza.Views.Computers
                         }
                         break;
                     case "Ablaufdatum in 30 Min setzen":
-                        await ExtentLaPS(0.5);
+                        await ExtendLaps(0.5);
                         break;
                     case "Ablaufdatum in 60 Min setzen":
-                        await ExtentLaPS(1);
+                        await ExtendLaps(1);
                         break;
                     case "Ablaufdatum in 2 Stunden setzen":
-                        await ExtentLaPS(2);
+                        await ExtendLaps(2);
                         break;
                     case "Ablaufdatum in 24 Stunden setzen":
-                        await ExtentLaPS(24);
+                        await ExtendLaps(24);
                         break;
                     case "Ablaufdatum in 3 Tagen setzen":
-                        await ExtentLaPS(72);
+                        await ExtendLaps(72);
                         break;
                     case "Ablaufdatum in 7 Tagen setzen":
-                        await ExtentLaPS(168);
+                        await ExtendLaps(168);
                         break;
                     default:
                         break;
@@ -158,11 +158,11 @@ namespace meltaza.Views.Computers
                 // This local function shares the same confirmation dialog and error handling for
                 // every expiry option. It writes to the entry whose DistinguishedName is held in
                 // Vm.Detail.
-                async Task ExtentLaPS(double timeInMinutes)
+                async Task ExtendLaps(double hours)
                 {
-                    var continuee = await DisplayAlert("Mehr Aktionen", "Möchten Sie das LAPS-Ablaufdatum wirklich ändern?", "Ja", "Nein");
+                    var confirmed = await DisplayAlert("Mehr Aktionen", "Möchten Sie das LAPS-Ablaufdatum wirklich ändern?", "Ja", "Nein");
 
-                    if (continuee)
+                    if (confirmed)
                     {
                         try
                         {
@@ -170,14 +170,14 @@ namespace meltaza.Views.Computers
                             var attributeDate = DateTime.Now;
                             // The argument is passed to AddHours, so it counts hours: 0.5 moves
                             // the expiry 30 minutes ahead, 168 moves it seven days ahead.
-                            attributeDate = attributeDate.AddHours(timeInMinutes);
+                            attributeDate = attributeDate.AddHours(hours);
                             // ToFileTimeUtc converts the local DateTime.Now to UTC and gives
                             // 100-nanosecond ticks since 1601. The value is written to the
                             // directory as a decimal string.
                             var attributeLDAP = attributeDate.ToFileTimeUtc();
 
-                            var newttribute = new LdapAttribute(attributeName, attributeLDAP.ToString());
-                            var newattributeReplace = new LdapModification(LdapModification.Replace, newttribute);
+                            var newAttribute = new LdapAttribute(attributeName, attributeLDAP.ToString());
+                            var newattributeReplace = new LdapModification(LdapModification.Replace, newAttribute);
                             App.Connection.Modify(Vm.Detail.DistinguishedName, newattributeReplace);
                             refreshLayout();
                         }

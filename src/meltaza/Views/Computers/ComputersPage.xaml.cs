@@ -34,7 +34,7 @@ namespace meltaza.Views.Computers
             BindingContext = viewModel;
 
             // Events
-            SegmentControl.ValueChanged += SearchBar_ValueChanged;
+            SegmentControl.ValueChanged += SegmentControl_ValueChanged;
         }
 
         protected override void OnAppearing()
@@ -60,19 +60,19 @@ namespace meltaza.Views.Computers
                 var computersTabPage = new ComputersTabPage(obj);
                 // Re-runs the search when the detail page is closed, so edits made there show up
                 // in this list.
-                computersTabPage.Disappearing += BackData;
+                computersTabPage.Disappearing += ComputersTabPage_Disappearing;
                 await Navigation.PushAsync(computersTabPage);
             }
         }
 
-        private void BackData(object sender, EventArgs args)
+        private void ComputersTabPage_Disappearing(object sender, EventArgs args)
         {
             // After returning from the computers tab page, the search query should
             // be made again because some data in this view might have changed.
             viewModel.RunSearch(SearchBar.Text);
         }
 
-        private void IfEmptyShowAll(object sender, EventArgs args)
+        private void SearchBar_TextChanged(object sender, EventArgs args)
         {
             SearchBar searchBar = (SearchBar)sender;
             // Any text change hides the "No records." label until the next search result sets it
@@ -92,7 +92,7 @@ namespace meltaza.Views.Computers
         }
 
 
-        private void SearchBar_ValueChanged(object sender, SegmentedControl.FormsPlugin.Abstractions.ValueChangedEventArgs e)
+        private void SegmentControl_ValueChanged(object sender, SegmentedControl.FormsPlugin.Abstractions.ValueChangedEventArgs e)
         {
             int index = e.NewValue;
             // Set before searching so the new search uses the newly chosen filter.

@@ -47,20 +47,17 @@ namespace meltaza.Views.Computers
         }
 
         /// <summary>
-        /// Any tab switch restores the navigation bar; the computed index does not affect the
-        /// result.
+        /// Any tab switch restores the navigation bar.
         /// </summary>
         void TabPageChanged(object sender, EventArgs e)
         {
-            var index = this.Children.IndexOf(this.CurrentPage);
-
-            ShowHideNavigatioPage(true);
+            ShowHideNavigationPage(true);
         }
 
         /// <summary>
         /// Toggles the bar on this tab page itself, not on the inner password NavigationPage.
         /// </summary>
-        public void ShowHideNavigatioPage(bool value)
+        public void ShowHideNavigationPage(bool value)
         {
             NavigationPage.SetHasNavigationBar(this, value);
         }

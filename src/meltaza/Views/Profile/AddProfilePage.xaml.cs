@@ -30,7 +30,7 @@ namespace meltaza.Views.Profile {
 		/// </summary>
 		/// <param name="sender">Sender.</param>
 		/// <param name="e">Event.</param>
-		async void aProfile(System.Object sender, System.EventArgs e)
+		async void AddButton_Clicked(System.Object sender, System.EventArgs e)
         {
 			// Checks run in field order and stop at the first empty one, so only one alert shows
 			// at a time. Whitespace-only text passes here and is trimmed to empty later.
@@ -57,15 +57,15 @@ namespace meltaza.Views.Profile {
 					} else {
 						profile.Password = PPassword.Text.Trim ();
 					}
-					// All four buttons share one group, so at most one is checked. Directory
+					// All four buttons share one group, so at most one is checked. rbSimplePlain
 					// starts checked, which gives "SIMPLE-PLAIN" as the default.
-					if (AD.IsChecked) {
+					if (rbDigestPlain.IsChecked) {
 						profile.BindDigest = "DIGEST-MD5-PLAIN";
-					} else if (OpenLDAP.IsChecked) {
+					} else if (rbDigestSSL.IsChecked) {
 						profile.BindDigest = "DIGEST-MD5-SSL";
-					} else if(Directory.IsChecked) {
+					} else if(rbSimplePlain.IsChecked) {
 						profile.BindDigest = "SIMPLE-PLAIN";
-					} else if(Simple.IsChecked) {
+					} else if(rbSimpleSSL.IsChecked) {
 						profile.BindDigest = "SIMPLE-SSL";
 					}
 					// The whole list is saved after the append, so the save includes the new

@@ -47,7 +47,7 @@ namespace meltaza.Views.Profile
                 RadioButtonSSL.IsChecked = true;
         }
 
-        private bool searchexist(ProfileModel a)
+        private bool HasSameTitle(ProfileModel a)
         {
             return a.Name == CellTitle.Text.Trim();
         }
@@ -55,7 +55,7 @@ namespace meltaza.Views.Profile
         /// <summary>
         /// Matches the profile being edited by its name as it was when the page opened.
         /// </summary>
-        private bool searchmatch(ProfileModel a)
+        private bool IsEditedProfile(ProfileModel a)
         {
             return a.Name == ProfileModel.Name;
         }
@@ -107,7 +107,7 @@ namespace meltaza.Views.Profile
                 // A title already in the list is refused only when it differs from the profile's
                 // own name, so saving without renaming is allowed. The check compares the trimmed
                 // title.
-                if (apvm.TheProfiles.Where(searchexist).ToList().Count >= 1 && (ProfileModel.Name != pm.Name))
+                if (apvm.TheProfiles.Where(HasSameTitle).ToList().Count >= 1 && (ProfileModel.Name != pm.Name))
                 {
                     await DisplayAlert("Error", "There is already a profile with that name, pick another name", "OK");
                     return;
@@ -117,7 +117,7 @@ namespace meltaza.Views.Profile
                 // its position in the list. If no entry has that name, IndexOf returns -1 and the
                 // assignment throws, which the empty catch swallows, so nothing is saved and no
                 // toast appears.
-                apvm.TheProfiles[apvm.TheProfiles.IndexOf(apvm.TheProfiles.Where(searchmatch).FirstOrDefault())] = pm;
+                apvm.TheProfiles[apvm.TheProfiles.IndexOf(apvm.TheProfiles.Where(IsEditedProfile).FirstOrDefault())] = pm;
                 apvm.saveProfiles();
                 Acr.UserDialogs.UserDialogs.Instance.Toast("Changes saved");
             }

@@ -65,7 +65,7 @@ namespace meltaza.Views.Settings
             Navigation.PushAsync(new WebPages("https://app-docs.example/privacypolicy/privacy.html"));
         }
 
-        void ChangePerformance_Tapped(object sender, EventArgs e)
+        void OpenPremium_Tapped(object sender, EventArgs e)
         {
             if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
             {
@@ -84,7 +84,7 @@ namespace meltaza.Views.Settings
             }
         }
 
-        void ChangeReview_Tapped(object sender, EventArgs e)
+        void OpenStorePage_Tapped(object sender, EventArgs e)
         {
             string url = "";
             // On any platform other than iOS, Android or UWP the url stays empty and is still
@@ -174,7 +174,7 @@ namespace meltaza.Views.Settings
         void GoReviewPage(object sender, EventArgs e)
         {
             string url = "";
-            // Same platform choice as ChangeReview_Tapped, but this opens the review page rather
+            // Same platform choice as OpenStorePage_Tapped, but this opens the review page rather
             // than the listing.
             if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
             {

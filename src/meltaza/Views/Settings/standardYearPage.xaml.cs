@@ -13,8 +13,7 @@ namespace meltaza.Views.Settings {
 			// The dark override is applied only when both the platform check and the dark theme
 			// match, and only once at construction, so a theme change while the page is open
 			// leaves the colours as they were.
-			bool flag = Device.RuntimePlatform == StringTable.GetString(1044) && Application.Current.RequestedTheme == OSAppTheme.Dark;
-			if (flag) {
+			if (Device.RuntimePlatform == StringTable.GetString(1044) && Application.Current.RequestedTheme == OSAppTheme.Dark) {
 				BackgroundColor = Color.Black;
 				featuresTable.BackgroundColor = Color.Black;
 			}
