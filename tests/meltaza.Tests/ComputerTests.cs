@@ -6,7 +6,7 @@ using Xunit;
 
 namespace meltaza.Tests
 {
-    /// <summary>Jobs 4 to 8: search, details, LAPS expiry, password actions, attributes.</summary>
+    /// <summary>Search, details, LAPS expiry, password actions, attributes.</summary>
     public class ComputerTests
     {
         [Fact]

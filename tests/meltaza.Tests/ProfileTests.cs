@@ -6,7 +6,7 @@ using Xunit;
 
 namespace meltaza.Tests
 {
-    /// <summary>Job 3: connection profiles.</summary>
+    /// <summary>Connection profiles.</summary>
     public class ProfileTests
     {
         static void Create(AppSession session, string name, string mode, string user = AppSession.User, string host = "localhost") =>

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace meltaza.Tests
 {
-    /// <summary>Jobs 11 and 12: settings and subscriptions, and the purchase state at start.</summary>
+    /// <summary>Settings and subscriptions, and the purchase state at start.</summary>
     public class SettingsTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace meltaza.Tests
 {
-    /// <summary>Jobs 1, 2, 9 and 10: start, sign in, sign out, resume; and the LDAP client's errors.</summary>
+    /// <summary>Start, sign in, sign out, resume; and the LDAP client's errors.</summary>
     public class SignInTests
     {
         [Fact]
